@@ -21,6 +21,11 @@ namespace RevitAddinInstall
         static string user;
         static string pwd;
 
+        /// <summary>
+        /// Gewählte Revit-Version, deren Add-Ins installiert werden
+        /// </summary>
+        internal static string updateversion;
+
         internal static string setuser
         {
             set { user = value; }
@@ -48,6 +53,7 @@ namespace RevitAddinInstall
                 request.UseBinary = true;
 
                 request.Credentials = new NetworkCredential(user, pw);
+                (await request.GetResponseAsync()).Close();
                 return true;
             }
             catch (Exception ex)
@@ -165,6 +171,7 @@ namespace RevitAddinInstall
 
             //Datei herunterladen
             WebClient client = new WebClient();
+            client.Credentials = new NetworkCredential(user, pwd);
             await client.DownloadFileTaskAsync(ftpPath, outputFile);
 
             ExtractZIPFile(zipFilePath: outputFile, backupFolder: modulespath);
