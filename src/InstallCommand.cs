@@ -170,9 +170,11 @@ namespace RevitAddinInstall
             Directory.CreateDirectory(modulespath);
 
             //Datei herunterladen
-            WebClient client = new WebClient();
-            client.Credentials = new NetworkCredential(user, pwd);
-            await client.DownloadFileTaskAsync(ftpPath, outputFile);
+            using (WebClient client = new WebClient())
+            {
+                client.Credentials = new NetworkCredential(user, pwd);
+                await client.DownloadFileTaskAsync(ftpPath, outputFile);
+            }
 
             ExtractZIPFile(zipFilePath: outputFile, backupFolder: modulespath);
             File.Delete(outputFile);
