@@ -40,11 +40,6 @@ namespace RevitAddinInstall
         {
             try
             {
-                string user = InstallCommand.user;
-                string pw = pwd;
-
-
-
                 var request = (FtpWebRequest)WebRequest.Create(ftp + @"/" + file);
                 request.Method = WebRequestMethods.Ftp.DownloadFile;
                 request.UsePassive = true;
@@ -52,7 +47,7 @@ namespace RevitAddinInstall
 
                 request.UseBinary = true;
 
-                request.Credentials = new NetworkCredential(user, pw);
+                request.Credentials = new NetworkCredential(user, pwd);
                 (await request.GetResponseAsync()).Close();
                 return true;
             }
