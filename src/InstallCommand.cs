@@ -113,8 +113,7 @@ namespace RevitAddinInstall
 
             string sessionPath = @"Autodesk\Revit\Addins";
 
-            string path = System.IO.Path.Combine
-         (System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData));
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string appdata = System.IO.Path.Combine(path, sessionPath);
             string modulespath = System.IO.Path.Combine(appdata, revitVersion);
 
@@ -157,8 +156,7 @@ namespace RevitAddinInstall
 
             string sessionPath = @"Autodesk\Revit\Addins";
 
-            string path = System.IO.Path.Combine
-         (System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData));
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string appdata = System.IO.Path.Combine(path, sessionPath);
             string modulespath = System.IO.Path.Combine(appdata, revitVersion);
             //Erstellen vom Verzeichnis zur Sicherheit nach der einfachen Ordnerlöschung
