@@ -111,11 +111,11 @@ namespace RevitAddinInstall
                     break;
             }
 
-            string sessionPath = @"Autodesk\Revit\Addins";
+            string addinsPath = @"Autodesk\Revit\Addins";
 
-            string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string appdata = System.IO.Path.Combine(path, sessionPath);
-            string modulespath = System.IO.Path.Combine(appdata, revitVersion);
+            string appdata = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string addinsFolder = System.IO.Path.Combine(appdata, addinsPath);
+            string modulespath = System.IO.Path.Combine(addinsFolder, revitVersion);
 
             //vorhandenes Verzeichnis leeren
             if (Directory.Exists(modulespath))
@@ -154,11 +154,11 @@ namespace RevitAddinInstall
                     break;
             }
 
-            string sessionPath = @"Autodesk\Revit\Addins";
+            string addinsPath = @"Autodesk\Revit\Addins";
 
-            string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string appdata = System.IO.Path.Combine(path, sessionPath);
-            string modulespath = System.IO.Path.Combine(appdata, revitVersion);
+            string appdata = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string addinsFolder = System.IO.Path.Combine(appdata, addinsPath);
+            string modulespath = System.IO.Path.Combine(addinsFolder, revitVersion);
             //Erstellen vom Verzeichnis zur Sicherheit nach der einfachen Ordnerlöschung
             Directory.CreateDirectory(modulespath);
 
