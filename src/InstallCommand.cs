@@ -169,16 +169,16 @@ namespace RevitAddinInstall
                 await client.DownloadFileTaskAsync(ftpPath, outputFile);
             }
 
-            ExtractZIPFile(zipFilePath: outputFile, backupFolder: modulespath);
+            ExtractZIPFile(zipFilePath: outputFile, targetFolder: modulespath);
             File.Delete(outputFile);
 
 
         }
 
-        public static void ExtractZIPFile(string zipFilePath, string backupFolder)
+        public static void ExtractZIPFile(string zipFilePath, string targetFolder)
         {
             //Zip-Datei in den Add-In-Ordner entpacken
-            ZipFile.ExtractToDirectory(zipFilePath, backupFolder);
+            ZipFile.ExtractToDirectory(zipFilePath, targetFolder);
 
         }
 
